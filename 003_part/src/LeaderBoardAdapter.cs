@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Facebook.Unity;
-using O0jya;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -86,8 +85,8 @@ public class LeaderBoardAdapter : MonoBehaviour
                     else
                     {
                         // The current-list score of the signed-in player is copied into
-                        // ScoreKeeper.GameScore.
-                        ScoreKeeper.GameScore = models[i].Score;
+                        // ScoreManager.playscore.
+                        ScoreManager.playscore = models[i].Score;
                         currentLoggedInUser = models[i];
                     }
                 }

@@ -34,11 +34,14 @@ public class TopPanelView : MonoBehaviour
     {       
         LeaderBoardAdapter.LoggedUserInfoBuilt -= LeaderBoardAdapterOnLoggedUserInfoBuilt;
         LeaderBoardAdapter.LoggedUserInfoBuilt += LeaderBoardAdapterOnLoggedUserInfoBuilt;
+        LeaderBoardItemView.ItemClicked -= LeaderBoardItemView_ItemClicked;
+        LeaderBoardItemView.ItemClicked += LeaderBoardItemView_ItemClicked;
     }
 
     private void OnDisable()
     {
         LeaderBoardAdapter.LoggedUserInfoBuilt -= LeaderBoardAdapterOnLoggedUserInfoBuilt;
+        LeaderBoardItemView.ItemClicked -= LeaderBoardItemView_ItemClicked;
     }
 
     void LeaderBoardItemView_ItemClicked(LeaderBoardItemModel clickedItem)

@@ -129,8 +129,8 @@ public class mergeImg : MonoBehaviour
 
 		// rowI comes from index i and is drawn on the left at x 175, and rowT comes from t and is
 		// drawn on the right at x 655, both at y 455.
-		int rowI = andyfunc.getTable(ogscores.listOrderLevel, 8, i, 3);
-		int rowT = andyfunc.getTable(ogscores.listOrderLevel, 8, t, 3);
+		int rowI = System.Convert.ToInt32(andyfunc.getTable(ogscores.listOrderLevel, 8, i, 3));
+		int rowT = System.Convert.ToInt32(andyfunc.getTable(ogscores.listOrderLevel, 8, t, 3));
 
 
 		// The friend level is looked up with index i, read through getItem with key "level", and
