@@ -49,8 +49,10 @@ public partial class Scene
         }
     }
 
+    // A menu button; with the board open over the menu, the player closes the board first.
     string Press(Button button)
     {
+        if (!button.interactable && primecontainer.activeInHierarchy) designscores.closepanscores();
         if (!button.interactable) return "(" + button.name + " is disabled)";
         button.onClick.Invoke();
         return null;

@@ -212,9 +212,7 @@ public partial class Scene
         var view = Add<LeaderBoardItemView>(item);
         Set(view, "_rankText", Label("Rank", item, ""));
         Set(view, "_iconImage", Picture("Icon", item, null));
-        var itemname = Label("Name", item, "");
-        Add<nameboldtext>(itemname.gameObject);
-        Set(view, "_nameText", itemname);
+        Set(view, "_nameText", Label("Name", item, ""));
         Set(view, "_scoreText", Label("Score", item, ""));
         Set(adapter, "_itemPrefab", view);
         listPanel.SetActive(false);

@@ -98,13 +98,15 @@ namespace UnityEngine
 			coroutines.RemoveAll(c => c.owner.destroyed);
 		}
 
-		// Nothing waits on time or on the network: only on the player, or on nothing at all.
+		// Nothing waits on the network or on a time that is near: only on the player, on a time two
+		// seconds or more away (a message that hides itself later), or on nothing at all.
 		public static bool Quiet
 		{
 			get
 			{
-				return inFlight == 0 && mainThread.IsEmpty && invokes.Count == 0 && destroyQueue.Count == 0
-					&& coroutines.All(c => c.waiting is WaitUntil);
+				float near = Time.time + 2;
+				return inFlight == 0 && mainThread.IsEmpty && destroyQueue.Count == 0 && invokes.All(p => p.due > near)
+					&& coroutines.All(c => c.waiting is WaitUntil || (c.waiting is WaitForSeconds && c.resumeAt > near));
 			}
 		}
 
@@ -140,7 +142,7 @@ namespace UnityEngine
 		// Unloads the scene: every object, coroutine and pending call goes.
 		public static void Clear()
 		{
-			foreach (var g in scene.ToList()) { g.destroyed = true; foreach (var c in g.components) c.destroyed = true; }
+			foreach (var g in scene.ToList()) if (g.transform.parent == null) Remove(g);
 			scene.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
 			while (mainThread.TryDequeue(out _)) { }
 		}

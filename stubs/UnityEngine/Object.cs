@@ -130,8 +130,7 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>()
 		{
 			foreach (var g in Walk(this))
-				if (g == this || g.activeInHierarchy)
-					foreach (var c in g.components) if (c is T t) return t;
+				foreach (var c in g.components) if (c is T t) return t;
 			return default(T);
 		}
 
