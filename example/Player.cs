@@ -129,7 +129,10 @@ public partial class Scene
                 else AdsManager.Instance.ShowBannerAd();
                 break;
             case "wait": FrameLoop.RunFor(Convert.ToDouble(arg, System.Globalization.CultureInfo.InvariantCulture)); break;
-            default: note = "(unknown command " + words[0] + ")"; break;
+            default:
+                // NAME=VALUE changes a setting while the game runs, as the Inspector does in play mode.
+                if (words[0].Contains('=')) Apply(words[0]); else note = "(unknown command " + words[0] + ")";
+                break;
         }
         FrameLoop.RunUntilQuiet(seconds);
         return (note == null ? "" : note + "\n") + Screen(words[0] == "ads");
@@ -139,7 +142,7 @@ public partial class Scene
     string TapUser(string name)
     {
         var pictures = Under(designscores.gameObject).Where(g => g.GetComponent<fbuserpictouch>() != null).ToList();
-        for (int k = 0; k < ogscores.listOrderLevel.Count / 8; k++)
+        for (int k = 0; ogscores.listOrderLevel != null && k < ogscores.listOrderLevel.Count / 8; k++)
         {
             var rowname = ogscores.listOrderLevel[k * 8 + 1] as string;
             var picture = pictures.FirstOrDefault(g => Equals(g.GetInstanceID(), ogscores.listOrderLevel[k * 8 + 6]));

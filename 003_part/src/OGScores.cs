@@ -156,6 +156,7 @@ public class OGScores : MonoBehaviour {
                         		fbset.comPanelClose();
                         		fbset.comPanelOpen("No data found. Login to facebook",0);
                         		designscores.closepanscores();
+                        		return;
                     		}
                 	}else {
 				fbset.comPanelOpen("Processing ...\nAttempts user: "+loopsEnum,2);

@@ -220,7 +220,7 @@ namespace FacebookGraph
 
 		static string HeaderParam(string headers, string key)
 		{
-			var m = Regex.Match(headers, "[;\\s]" + key + "=\"([^\"]*)\"");
+			var m = Regex.Match(headers, "[;\\s]" + key + "=\"?([^\";\r\n]*)\"?");
 			return m.Success ? m.Groups[1].Value : null;
 		}
 

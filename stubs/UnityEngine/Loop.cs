@@ -19,7 +19,7 @@ namespace UnityEngine
 		internal static readonly List<Pending> invokes = new List<Pending>();
 		internal static readonly List<Object> destroyQueue = new List<Object>();
 		static readonly ConcurrentQueue<Action> mainThread = new ConcurrentQueue<Action>();
-		internal static int inFlight;
+		internal static int inFlight, generation;
 		internal static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 
 		// Runs on the frame loop's thread at the start of the next frame.
@@ -145,6 +145,8 @@ namespace UnityEngine
 			foreach (var g in scene.ToList()) if (g.transform.parent == null) Remove(g);
 			scene.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
 			while (mainThread.TryDequeue(out _)) { }
+			generation++;
+			inFlight = 0;
 		}
 	}
 

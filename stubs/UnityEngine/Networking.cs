@@ -51,6 +51,8 @@ namespace UnityEngine
 			return url;
 		}
 
+		readonly int generation = FrameLoop.generation;
+
 		public Fetch(HttpMethod method, string url, HttpContent content)
 		{
 			FrameLoop.inFlight++;
@@ -69,7 +71,7 @@ namespace UnityEngine
 
 		void Finish(bool failed, int code, byte[] bytes, string message)
 		{
-			FrameLoop.Post(() => { networkError = failed; status = code; body = bytes; error = message; done = true; FrameLoop.inFlight--; });
+			FrameLoop.Post(() => { networkError = failed; status = code; body = bytes; error = message; done = true; if (generation == FrameLoop.generation) FrameLoop.inFlight--; });
 		}
 
 		public void Cancel() { cancel.Cancel(); }
