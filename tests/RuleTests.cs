@@ -63,6 +63,18 @@ public class RuleTests
 	}
 
 	[Fact]
+	public void ScoresFoundOnlyOnTheApi2StoreMoveToTheApi3One()
+	{
+		using var w = new World();
+		var s = w.Play(World.Bart, "fbApiVersion=2");
+		s.Run("score 300");
+		s.Run("post");
+		Assert.DoesNotContain(w.Graph("Objects"), o => o["Fields"]["description"] != null);
+		Assert.Contains("  300\n  Barthol\n", w.Play(World.Bart, "updateFromApi2=true").Run("show"));
+		Assert.Contains(w.Graph("Objects"), o => ((string)o["Fields"]["description"] ?? "").Contains("Bartholomew Fitzgeraldson:level1:300:0:"));
+	}
+
+	[Fact]
 	public void LevelsRankByPointsAndRowsSitUnderTheirLevel()
 	{
 		using var w = new World();
