@@ -123,7 +123,7 @@ public partial class Scene
 
         canvas = Make("Canvas", root);
         var game = Make("Game", canvas);
-        Add<ScoreManager>(game.gameObject);
+        Add<ScoreManager>(game);
         Add<Text>(game);
 
         // The leaderboard grid and its prefabs.
