@@ -89,6 +89,8 @@ public class BonusJobTests
 		s.Run("tap-level 3");
 		Assert.Contains("(picture saved to ", s.Run("tap-user Barth"));
 		s.Run("aux ok");
+		// The FTP upload runs off the frame loop, so the scene is quiet before the feed post comes: wait for the post.
+		FrameLoop.RunUntil(() => w.Graph("Posts").Any(p => (string)p["Target"] == World.BartId), 60);
 		var upload = Directory.GetFiles(Path.Combine(w.dir, "site", "ojyatagimgs")).Single();
 		Assert.StartsWith("chall-" + World.AnnaId + "-", Path.GetFileName(upload));
 		var feed = w.Graph("Posts").Single(p => (string)p["Target"] == World.BartId);

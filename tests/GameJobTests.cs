@@ -59,7 +59,7 @@ public class GameJobTests
 		var s = w.Play(null);
 		Assert.Contains("[Ads]\n  MobileAds initialized: YOUR_ADMOB_APP_ID\n", s.Run("ads init"));
 		Assert.EndsWith("[Ads]\n  HandleAdOpened event received\n  HandleAdClosed event received\n  HandleAdLoaded event received\n", s.Run("ads show"));
-		Assert.EndsWith("[Ads]\n  Banner shown at the bottom\n", s.Run("ads banner"));
+		Assert.EndsWith("[Ads]\n  Banner 320x50 shown at the bottom\n", s.Run("ads banner"));
 	}
 
 	[Fact]
@@ -82,11 +82,10 @@ public class GameJobTests
 	}
 
 	[Fact]
-	public void LibrariesRetryThenGiveUpAndSendTheAppToken()
+	public void LibrariesRetryThenGiveUp()
 	{
 		using var w = new World();
 		w.Seed(World.AnnaId, "level3:120:0:1:");
-		Assert.Equal("1234567890123456", (string)w.Graph("Objects").Single()["Creator"]);
 
 		// Updates of the score object (ids 3...) find no server; reads still work.
 		var dead = new TcpListener(IPAddress.Loopback, 0);

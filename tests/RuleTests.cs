@@ -112,9 +112,11 @@ public class RuleTests
 			s.localscores.localScoresList = list;
 			file.SaveLocalMeScores();
 			Assert.True(File.Exists(Path.Combine(w.Device(null), name)));
+			s.localscores.localScoresList = new List<object>();
 			file.LoadLocalMeScores();
 			Assert.Equal(list, s.localscores.localScoresList);
 			s.fbset.OGscoresID = "restaurant4";
+			s.localscores.localScoresList = new List<object>();
 			file.LoadLocalMeScores();
 			Assert.Equal(multi ? new List<object>() : list, s.localscores.localScoresList);
 		}

@@ -46,6 +46,7 @@ public class ScoreJobTests
 		s.Run("bonus 5");
 		Assert.Contains("  Level 3\n  Back\n  Close\n  <fbuser-0 100x100>\n  120\n  Anna Be\n  <fbuser-0 35x35>\n  5\n", s.Run("post"));
 		Assert.Matches(":Anna Berg:level3:120:5:[0-9]+:$", Scores(w, World.AnnaId));
+		Assert.Equal("1234567890123456", (string)w.Graph("Objects").Single()["Creator"]);
 
 		s.Run("score 150");
 		Assert.Contains("  150\n  Anna Be\n", s.Run("post"));

@@ -11,7 +11,7 @@ using UnityEngine.Networking;
 
 namespace Facebook.Unity
 {
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET, POST }
 
 	public enum OGActionType { SEND, ASKFOR, TURN }
 
@@ -32,7 +32,7 @@ namespace Facebook.Unity
 
 	public interface IShareResult : IResult { string PostId { get; } }
 
-	public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+	public interface ILoginResult : IResult { }
 
 	class Result : IGraphResult, IAppRequestResult, IShareResult, ILoginResult
 	{
@@ -40,18 +40,16 @@ namespace Facebook.Unity
 		public string RawResult { get; set; }
 		public bool Cancelled { get; set; }
 		public string PostId { get; set; }
-		public AccessToken AccessToken { get; set; }
 	}
 
 	public class AccessToken
 	{
 		public static AccessToken CurrentAccessToken { get; private set; }
 		public string TokenString { get; private set; }
-		public string UserId { get; private set; }
 
-		internal static void LogIn(string token, string userId)
+		internal static void LogIn(string token)
 		{
-			CurrentAccessToken = token == null ? null : new AccessToken { TokenString = token, UserId = userId };
+			CurrentAccessToken = token == null ? null : new AccessToken { TokenString = token };
 		}
 	}
 
@@ -60,7 +58,6 @@ namespace Facebook.Unity
 		class Host : MonoBehaviour { }
 		static Host host;
 
-		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
 		static Host Runner
@@ -80,12 +77,12 @@ namespace Facebook.Unity
 
 		public static void Init(InitDelegate onInitComplete = null)
 		{
-			Runner.StartCoroutine(Later(() => { IsInitialized = true; if (onInitComplete != null) onInitComplete(); }));
+			Runner.StartCoroutine(Later(() => { if (onInitComplete != null) onInitComplete(); }));
 		}
 
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
 		{
-			AccessToken.LogIn(null, null);
+			AccessToken.LogIn(null);
 			var token = Environment.GetEnvironmentVariable("FACEBOOK_ACCESS_TOKEN");
 			if (string.IsNullOrEmpty(token))
 			{
@@ -94,11 +91,7 @@ namespace Facebook.Unity
 			}
 			Runner.StartCoroutine(Call("me", HttpMethod.GET, new Dictionary<string, string> { { "fields", "id" }, { "access_token", token } }, null, result =>
 			{
-				if (result.Error == null)
-				{
-					AccessToken.LogIn(token, Field(result.RawResult, "id"));
-					result.AccessToken = AccessToken.CurrentAccessToken;
-				}
+				if (result.Error == null) AccessToken.LogIn(token);
 				Hand(callback, result);
 			}));
 		}

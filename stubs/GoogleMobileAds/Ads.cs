@@ -26,10 +26,15 @@ namespace GoogleMobileAds.Api
 
 	public class AdSize
 	{
-		public static readonly AdSize Banner = new AdSize();
+		public static readonly AdSize Banner = new AdSize(320, 50);
+		readonly int width, height;
+
+		AdSize(int width, int height) { this.width = width; this.height = height; }
+
+		public override string ToString() { return width + "x" + height; }
 	}
 
-	public enum AdPosition { Top, Bottom }
+	public enum AdPosition { Bottom }
 
 	public class InterstitialAd
 	{
@@ -73,10 +78,13 @@ namespace GoogleMobileAds.Api
 		public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
 		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 
-		public BannerView(string adUnitId, AdSize adSize, AdPosition position) { }
+		readonly AdSize size;
+		readonly AdPosition position;
+
+		public BannerView(string adUnitId, AdSize adSize, AdPosition position) { size = adSize; this.position = position; }
 
 		public void LoadAd(AdRequest request) { InterstitialAd.Later(() => { if (OnAdLoaded != null) OnAdLoaded(this, EventArgs.Empty); }); }
 
-		public void Show() { Debug.Log("Banner shown at the bottom"); }
+		public void Show() { Debug.Log("Banner " + size + " shown at the " + position.ToString().ToLower()); }
 	}
 }

@@ -230,7 +230,6 @@ namespace UnityEngine
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			var world = position;
@@ -290,8 +289,6 @@ namespace UnityEngine
 		{
 			FrameLoop.coroutines.RemoveAll(c => c.root == routine);
 		}
-
-		public void StopCoroutine(Coroutine routine) { FrameLoop.coroutines.Remove(routine); }
 
 		public void Invoke(string methodName, float time)
 		{

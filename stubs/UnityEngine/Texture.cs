@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	public enum TextureFormat { ARGB32, RGBA32 }
 
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum FontStyle { Normal, BoldAndItalic }
 
 	public class Texture : Object
 	{
