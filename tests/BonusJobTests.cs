@@ -74,6 +74,12 @@ public class BonusJobTests
 		Assert.Equal(false, s.appbonus._Glistgetbonus[54]);
 		Assert.Contains("<RightArrow 10x10>\n  <fbuser-0 100x100>", s.Run("prev"));
 		Assert.DoesNotContain("[Bonus]", s.Run("closebonus"));
+		// Closed again before the opening's move has ended, the panel still goes all the way up.
+		float up = s.bonuspanel.transform.position.y;
+		s.bonuspanel.openPanelBonus();
+		FrameLoop.RunFor(0.65);
+		s.Run("closebonus");
+		Assert.Equal(up, s.bonuspanel.transform.position.y, 1f);
 
 		Assert.Contains("[Bonus]\n  <GiveBonusImg 10x10>\n  <fbuser-0 100x100>\n  <BonusType(Clone) 35x35>\n  Željko\n[", s.Run("givebonus"));
 	}
@@ -109,6 +115,17 @@ public class BonusJobTests
 		s.Run("back");
 		s.Run("tap-level 5");
 		Assert.Contains("[Progress]\n  You have no score on this level\n", s.Run("tap-user Barth"));
+
+		// The board closed under the open panel: the bonus is still asked of Bartholomew alone.
+		s.Run("wait 3");
+		s.Run("back");
+		s.Run("tap-level 3");
+		s.Run("tap-user Barth");
+		s.Run("close");
+		s.Run("aux askbonus");
+		s.Run("pick 2");
+		Assert.Equal(new[] { "/askbonus/2 TURN" }, Requests(w, World.AnnaId, World.BartId).Skip(1));
+		Assert.Empty(Requests(w, World.AnnaId, World.ZeljkoId));
 	}
 
 	[Fact]

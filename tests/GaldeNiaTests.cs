@@ -73,11 +73,13 @@ public class GaldeNiaTests
 	}
 
 	[Theory]
-	[InlineData("abcdef", "abc")]
-	[InlineData("ab", "ab")]
-	public void SubStringCutsToAtMostEnd(string value, string expected)
+	[InlineData("abcdef", 0, "abc")]
+	[InlineData("ab", 0, "ab")]
+	[InlineData("abcdef", 1, "bc")]
+	[InlineData("ab", 1, "b")]
+	public void SubStringCutsToAtMostEnd(string value, int start, string expected)
 	{
-		Assert.Equal(expected, Lib().subStringValnotix(value, 0, 3));
+		Assert.Equal(expected, Lib().subStringValnotix(value, start, 3));
 	}
 
 	[Fact]

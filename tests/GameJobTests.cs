@@ -40,6 +40,15 @@ public class GameJobTests
 		Assert.Contains("Created app Object with ID: " + (string)list["Id"] + " / ", created);
 		Assert.Equal("allusers,", (string)list["Fields"]["title"]);
 
+		// The list cannot be written: nothing is saved as if the player were registered.
+		var urlMap = w.urlMap;
+		w.urlMap = "https://graph.facebook.com/" + (string)list["Id"] + "=http://127.0.0.1:" + World.FreePort() + "/;" + urlMap;
+		var b = w.Play(World.Bart, "fbApiVersion=2", "allGameUsers=true");
+		b.Run("score 66");
+		b.Run("post");
+		Assert.False(File.Exists(Path.Combine(w.Device(World.Bart), "grantedperm-" + World.BartId + ".dat")));
+		w.urlMap = urlMap;
+
 		var s = w.Play(World.Zeljko, "fbApiVersion=2", "allGameUsers=true");
 		s.Run("score 77");
 		s.Run("post");

@@ -83,6 +83,14 @@ public class ScoreJobTests
 		level3 = Level(w.Play(World.Anna, "fbFriendsOnly=true").Run("show"), 3);
 		Assert.DoesNotContain("Dan Ode", level3);
 		Assert.Contains("300\n  Barthol\n", level3);
+
+		// A picture that failed to come is not kept: the next board fetches it.
+		var urlMap = w.urlMap;
+		w.urlMap = "https://graph.facebook.com/" + World.BartId + "/picture=http://127.0.0.1:" + World.FreePort() + "/;" + urlMap;
+		var s = w.Play(World.Anna);
+		s.Run("show");
+		Environment.SetEnvironmentVariable("UNITY_URL_MAP", urlMap);
+		Assert.Contains(" 100x100>\n  300\n  Barthol\n", Level(s.Run("show"), 3));
 	}
 
 	[Fact]

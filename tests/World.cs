@@ -42,7 +42,7 @@ public sealed class World : IDisposable
 		}
 	}
 
-	static int FreePort()
+	public static int FreePort()
 	{
 		var l = new TcpListener(IPAddress.Loopback, 0);
 		l.Start();

@@ -29,11 +29,11 @@ namespace GaldeNia
 					resultCall = result.RawResult;
 					loopsEnum++;
 					// The attempt succeeds only on a raw result with an "id" or "success" and no
-					// error. With an error, the loop ends with a null result once loopsEnum
-					// reaches 4; otherwise the loop posts again. loopsEnum is a field, so the
-					// count carries over between calls and coroutines.
+					// error. Otherwise the loop ends with a null result once loopsEnum reaches 4,
+					// or posts again. loopsEnum is a field, so the count carries over between
+					// calls and coroutines.
 					if ((resultCall.Contains("\"id\"")||resultCall.Contains("success"))&&resulterror==null )loopFb=false;
-					else  if (loopsEnum>=4 && resulterror!=null){resultCall=null;loopFb=false;}
+					else  if (loopsEnum>=4){resultCall=null;loopFb=false;}
 					callarrived=true;
 					// Stops this attempt's timeout so it cannot cancel a later retry, which reuses
 					// the coroutine field.
@@ -210,7 +210,7 @@ namespace GaldeNia
 
 		//SUB STRINGS--------------------------------
 		public string subStringValnotix(string value,int start,int end){
-			if(value.Length>end)value=value.Substring(start,end);else value=value.Substring(start,value.Length);
+			if(value.Length>end)value=value.Substring(start,end-start);else value=value.Substring(start,value.Length-start);
 			return value;
 		}
 		//----------------------

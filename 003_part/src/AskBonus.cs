@@ -134,7 +134,7 @@ public class AskBonus : MonoBehaviour {
         else
         {
             selectbonusitem.designBonusPanel();
-            facebookset.selectBonusAction = "ask";
+            facebookset.selectBonusAction = "ask2";
         }
       
 

@@ -232,9 +232,8 @@ public class DesignScores : MonoBehaviour
 
                         if ((levnumber == 1) || (levnumber == currentlevel)) {
                             var userRowId = andyfunc.getTable(scoresListPan, 8, rowVelnefenList, 1).ToString();
-                            // Rank is the global row position plus 1, not the position within the
-                            // level.
-                            var currentRank = countVelnefenList + 1;
+                            // Rank is the position within the level.
+                            var currentRank = userIndex + 1;
                             leaderboardUsersList.Add(new LeaderBoardItemModel(currentRank, fullName, newfbuserImg, System.Convert.ToInt32(scoreDes), userRowId, levnumber == 1));
                         }
 

@@ -93,11 +93,13 @@ public class LeaderBoardAdapter : MonoBehaviour
             }
         }
 
-        // This reads _fbset without the null check used in the loop above.
-        var loggedInUserInfoModel = new LoggedInUserLeaderBoardInfoModel
-            (_fbset.ogscores.fbusername, _fbset.fbuserImage, _fbset.ogscores.fbuserid, lifetimeLoggedInUser, currentLoggedInUser);
+        if (_fbset)
+        {
+            var loggedInUserInfoModel = new LoggedInUserLeaderBoardInfoModel
+                (_fbset.ogscores.fbusername, _fbset.fbuserImage, _fbset.ogscores.fbuserid, lifetimeLoggedInUser, currentLoggedInUser);
 
-        LoggedUserInfoBuilt?.Invoke(loggedInUserInfoModel);
+            LoggedUserInfoBuilt?.Invoke(loggedInUserInfoModel);
+        }
 
         ItemsAdded?.Invoke();
     }

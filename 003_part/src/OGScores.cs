@@ -1213,7 +1213,8 @@ public class OGScores : MonoBehaviour {
 		string resultCall = null;
 		bool loopFb=true;
         	bool postsuccess=false;
-		loopsEnum = 0;
+		int loopsEnum = 0;
+		IEnumerator coroutine = null;
         
 		while (loopFb) {
 
@@ -1228,17 +1229,17 @@ public class OGScores : MonoBehaviour {
 
                     		loopsEnum = loopsEnum+1;
 
-                    		// Success needs an "id" in the reply and no error. Errors are retried
-                    		// until the 4th attempt.
-                    		if (resultCall.Contains("\"id\"") && resulterror == null)
+                    		// Success needs an "id" or "success":true in the reply and no error. Other
+                    		// replies are retried until the 4th attempt, which gives null.
+                    		if ((resultCall.Contains("\"id\"") || resultCall.Contains("\"success\":true")) && resulterror == null)
                     		{
                         		postsuccess=true;
                         		loopFb =false;
                     		}
-                   		else if (loopsEnum >= 4 && resulterror != null)
+                   		else if (loopsEnum >= 4)
                     		{
                         		postsuccess=false;
-                        		resultCall = resulterror;
+                        		resultCall = null;
 			    			loopFb =false;
                     		}
 				callarrived=true;
@@ -1251,7 +1252,7 @@ public class OGScores : MonoBehaviour {
                 		    if (myCallback == "cancel")
 					{
 				    	loopFb= false;
-				    	resultCall="error : outoftime";
+				    	resultCall=null;
 						callarrived=true;
 					}
 			});

@@ -261,7 +261,7 @@ public class OGScoresPost : MonoBehaviour
 					ojscorpost.StartCoroutine(ojscorpost.myscoreFBupdate(updateScoresFb, actionCreate,
 						myReturnValue2 =>{
 							ojscorpost.ogresults = myReturnValue2;
-							if(ojscorpost.ogresults == null)
+							if(ojscorpost.ogresults == null || ojscorpost.ogresults.Contains("error"))
 							{
 								Debug.Log("Failed Update OGScores: "+ ojscorpost.ogresults);
 								ojscorpost.failedToPost = true;

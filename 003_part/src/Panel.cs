@@ -40,6 +40,7 @@ public class Panel : MonoBehaviour {
 	{
 		activMove = true;
 		panelisopened = true;
+		CancelInvoke("boolchangefalse");
 		Invoke("boolchangefalse",smoothTime*5);
 	}
 		

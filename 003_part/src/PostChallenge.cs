@@ -764,7 +764,7 @@ public class PostChallenge : MonoBehaviour
         yield return www.Send();
 
         string response;
-        if (www.isNetworkError)
+        if (www.isNetworkError || www.isHttpError)
         {
             UnityEngine.Debug.Log(www.error);
             response = "error :" + www.error;

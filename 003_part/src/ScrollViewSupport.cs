@@ -34,10 +34,14 @@ public class ScrollViewSupport : MonoBehaviour
 
     private void OnEnable()
     {  
-        // Removing the handler first prevents a double subscription. There is no matching removal
-        // on disable.
+        // Removing the handler first prevents a double subscription.
         _leaderBoardAdapter.ItemsAdded -= ScrollViewSupport_ItemsAdded;
         _leaderBoardAdapter.ItemsAdded += ScrollViewSupport_ItemsAdded;
+    }
+
+    private void OnDisable()
+    {
+        _leaderBoardAdapter.ItemsAdded -= ScrollViewSupport_ItemsAdded;
     }
 
     private void ScrollViewSupport_ItemsAdded()

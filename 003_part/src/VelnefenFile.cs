@@ -312,7 +312,6 @@ public class VelnefenFile : MonoBehaviour
 
 	public void LoadBonusInventory(){
 
-		localsScpt.localScoresList = new List<System.Object>();
 		string destination = string.Empty;
 		BinaryFormatter bf = new BinaryFormatter();
 		destination = "/bonusinventory-" + ogscores.fbuserid + ".dat";
@@ -340,7 +339,9 @@ public class VelnefenFile : MonoBehaviour
 	}
 	private string dataFromSprite(Sprite theSprite)
 	{
-		byte[] pngData = ImageConversion.EncodeToPNG(ConvertSpriteToTexture(theSprite));
+		Texture2D texture = ConvertSpriteToTexture(theSprite);
+		byte[] pngData = ImageConversion.EncodeToPNG(texture);
+		Destroy(texture);
 		return Convert.ToBase64String(pngData);
 	}
 	private Sprite spriteFromData(string theData)

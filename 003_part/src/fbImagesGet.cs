@@ -148,9 +148,10 @@ public class fbImagesGet : MonoBehaviour
 
         yield return www;
 
-        Sprite fbImage = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+        Texture2D texture = www.texture;
+        Sprite fbImage = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
 
-        if (fbImage != null)
+        if (fbImage != null && string.IsNullOrEmpty(www.error))
         {
             // Appends an id/sprite row and saves the file each time, unless stoploadingimg is set
             // or the id is already cached while offline.
@@ -168,7 +169,7 @@ public class fbImagesGet : MonoBehaviour
     }
 
     /// <summary>
-    /// Like downloadImg but always appends, with no duplicate check and no save; imagesLoaded2
+    /// Like downloadImg but appends with no duplicate check and no save; imagesLoaded2
     /// saves once at the end.
     /// </summary>
     IEnumerator downloadImg2(string iduser, System.Action<bool> callback)
@@ -180,8 +181,9 @@ public class fbImagesGet : MonoBehaviour
 
         print("stoploadingImg: "+stoploadingimg);
         
-        Sprite fbImage = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
-        if (fbImage != null)
+        Texture2D texture = www.texture;
+        Sprite fbImage = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
+        if (fbImage != null && string.IsNullOrEmpty(www.error))
         {
             velnefenList2.Add(iduser);
             velnefenList2.Add(fbImage);
@@ -311,7 +313,8 @@ public class fbImagesGet : MonoBehaviour
             }
             else
             {                
-                Sprite fbImage = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));                
+                Texture2D texture = www.texture;
+                Sprite fbImage = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));                
                 callback(fbImage);
             }
         }
@@ -329,8 +332,9 @@ public class fbImagesGet : MonoBehaviour
             imgUrl3 = imgUrl1 + iduser + imgUrl2;
             WWW www = new WWW(imgUrl3);
             yield return www;                        
-            Sprite fbImage = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));            
-            callback(fbImage);            
+            Texture2D texture = www.texture;
+            Sprite fbImage = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));            
+            callback(string.IsNullOrEmpty(www.error) ? fbImage : null);            
         }
         else
         {
@@ -377,7 +381,8 @@ public class fbImagesGet : MonoBehaviour
                 if (!outoftime)
                 {
                     Debug.Log("***ImageUser done loading");
-                    Sprite fbImage = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                    Texture2D texture = www.texture;
+                    Sprite fbImage = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
                     callback(fbImage);
                 }
                 else

@@ -56,18 +56,18 @@ public class selectbonusSc : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
 			if (((Time.time - timePressed)) > pressDuration && fbset.pressRemoveItemInv) {
 				sendbonus.removeItemInv (new List<int>(){askbonus.typebonusInt});
 			}
-			if (!fbset.primecontaineropened) {
+			if (fbset.selectBonusAction == "ask") {
 				askbonus.askbonusClose ();
 			} else {
 				postchallenge.butChallAct = false;
 				askbonus.askbonusClose2 ();
 			}
 		} else {
-			if (!fbset.primecontaineropened) {
+			if (fbset.selectBonusAction == "ask") {
 				askbonus.askbonusreqB();
 			} else {
 				postchallenge.butChallAct = false;
-				if (fbset.selectBonusAction == "ask") {
+				if (fbset.selectBonusAction == "ask2") {
 					askbonus.askbonusreq2B ();
 				} else {
 					sendbonus.sendbonusreq2B ();

@@ -138,6 +138,7 @@ namespace UnityEngine.Networking
 
 		public bool isDone { get { return fetch != null && fetch.done; } }
 		public bool isNetworkError { get { return fetch.networkError; } }
+		public bool isHttpError { get { return fetch.status >= 400; } }
 		public string error { get { return fetch.error; } }
 		public long responseCode { get { return fetch.status; } }
 	}

@@ -294,6 +294,11 @@ namespace UnityEngine
 		{
 			FrameLoop.invokes.Add(new FrameLoop.Pending { owner = this, method = methodName, due = Time.time + time });
 		}
+
+		public void CancelInvoke(string methodName)
+		{
+			FrameLoop.invokes.RemoveAll(p => p.owner == this && p.method == methodName);
+		}
 	}
 
 	[AttributeUsage(AttributeTargets.Field)]
