@@ -239,7 +239,7 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		// Reads <output folder>/Resources/<path>.png, where 003_part's build copies its Resources.
+		// Reads <output folder>/Resources/<path>.png, where Assembly-CSharp's build copies its Resources.
 		public static T Load<T>(string path) where T : Object
 		{
 			var file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".png");
