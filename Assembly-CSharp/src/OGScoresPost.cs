@@ -98,7 +98,6 @@ public class OGScoresPost : MonoBehaviour
 		var objDefine = string.Empty;
 		string updateScoresFb;
 
-		OGScoresPost ojscorpost = this;
 		if (fbset.panelPermAllGameUsers) 
 		{
 			simultupdatescores = true;		
@@ -180,7 +179,7 @@ public class OGScoresPost : MonoBehaviour
 				actionCreate["source_token"] 	= gamelocal_scores;
 			}			
 			
-			updateScoresFb = ojscorpost.ogscores.ogscoresId;
+			updateScoresFb = ogscores.ogscoresId;
 		}
 		else if(fbset.useSQL == false)
 		{	
@@ -197,9 +196,9 @@ public class OGScoresPost : MonoBehaviour
 			actionCreate["no_feed_story"] = "true";	// SET to true, because we don't want a new stroy generated for the update, or it says it updated score for whole time!!!
 			actionCreate["object"] = objDefine;
 			
-			updateScoresFb = ojscorpost.ogscores.ogscoresId;
+			updateScoresFb = ogscores.ogscoresId;
 
-			actionCreate[this.allScoresKey] = ojscorpost.ogscores.allScoresValue;
+			actionCreate[this.allScoresKey] = ogscores.allScoresValue;
 			Debug.Log("***** ogscoresId: "+updateScoresFb);
 		}
 		else //  if(fbset.useSQL == true)	
@@ -234,69 +233,69 @@ public class OGScoresPost : MonoBehaviour
 
 		StartCoroutine(myscoreFBupdate(updateScoresFb, actionCreate, 
 			myReturnValue =>{		
-			ojscorpost.ogresults = myReturnValue;
-				if(ojscorpost.ogresults == null || ojscorpost.ogresults.Contains("error"))
+			ogresults = myReturnValue;
+				if(ogresults == null || ogresults.Contains("error"))
 				{
-					Debug.Log("Failed Update OGScores: "+ ojscorpost.ogresults);
-					ojscorpost.failedToPost = true;
+					Debug.Log("Failed Update OGScores: "+ ogresults);
+					failedToPost = true;
 
 					fbset.comPanelOpen("Failed to Post Scores",0);
 					
-					ojscorpost.localsScpt.leaderbAction = "get";
-					ojscorpost.ogscores.OGScoresRead();	// Get data from Facebook first, so that it will have loadermessage ready
+					localsScpt.leaderbAction = "get";
+					ogscores.OGScoresRead();	// Get data from Facebook first, so that it will have loadermessage ready
 						// after reading ogresults will close loader
 				}
-				else if(ojscorpost.simultupdatescores)
+				else if(simultupdatescores)
 				{									
-					updateScoresFb = ojscorpost.ogscores.ogscoresIdSecondary;
-					if(!ojscorpost.fbset.allGameUsers)
+					updateScoresFb = ogscores.ogscoresIdSecondary;
+					if(!fbset.allGameUsers)
 					{
 						actionCreate["object"] = objDefine;	// ALWAYS Overwrites the object regardless PER user score.
 					}
 					else
 					{
-						actionCreate["source_token"] = ojscorpost.gamelocal_scores;
+						actionCreate["source_token"] = gamelocal_scores;
 					}
 
-					ojscorpost.StartCoroutine(ojscorpost.myscoreFBupdate(updateScoresFb, actionCreate,
+					StartCoroutine(myscoreFBupdate(updateScoresFb, actionCreate,
 						myReturnValue2 =>{
-							ojscorpost.ogresults = myReturnValue2;
-							if(ojscorpost.ogresults == null || ojscorpost.ogresults.Contains("error"))
+							ogresults = myReturnValue2;
+							if(ogresults == null || ogresults.Contains("error"))
 							{
-								Debug.Log("Failed Update OGScores: "+ ojscorpost.ogresults);
-								ojscorpost.failedToPost = true;
+								Debug.Log("Failed Update OGScores: "+ ogresults);
+								failedToPost = true;
 
-								ojscorpost.fbset.comPanelOpen("Failed to Post Scores",0);
+								fbset.comPanelOpen("Failed to Post Scores",0);
 
-								ojscorpost.localsScpt.leaderbAction = "get";
-								ojscorpost.ogscores.OGScoresRead();
+								localsScpt.leaderbAction = "get";
+								ogscores.OGScoresRead();
 							}
 							else
 							{
-								Debug.Log("Update OGScores: "+ ojscorpost.ogresults);
-								ojscorpost.failedToPost = false;
-								ojscorpost.fbset.comPanelOpen("Processing ...\nAttempts Post:"+customloopEnum,2);
+								Debug.Log("Update OGScores: "+ ogresults);
+								failedToPost = false;
+								fbset.comPanelOpen("Processing ...\nAttempts Post:"+customloopEnum,2);
 
-								ojscorpost.localsScpt.leaderbAction = "get";
-								ojscorpost.ogscores.scoresToPost = false;
+								localsScpt.leaderbAction = "get";
+								ogscores.scoresToPost = false;
 
-								ojscorpost.andyfile.SavePostBool();
-								ojscorpost.ogscores.OGScoresRead();
+								andyfile.SavePostBool();
+								ogscores.OGScoresRead();
 							}
 						}
 					));
 				}
 				else 
 				{							
-					Debug.Log("Update OGScores: "+ ojscorpost.ogresults);
-					ojscorpost.failedToPost = false;
-					ojscorpost.fbset.comPanelOpen("Processing ...\nAttempts Post:"+customloopEnum,2);
+					Debug.Log("Update OGScores: "+ ogresults);
+					failedToPost = false;
+					fbset.comPanelOpen("Processing ...\nAttempts Post:"+customloopEnum,2);
 
-					ojscorpost.localsScpt.leaderbAction = "get";
-					ojscorpost.ogscores.scoresToPost = false;
+					localsScpt.leaderbAction = "get";
+					ogscores.scoresToPost = false;
 								
-					ojscorpost.andyfile.SavePostBool();
-					ojscorpost.ogscores.OGScoresRead();
+					andyfile.SavePostBool();
+					ogscores.OGScoresRead();
 				}
 			}
 		));
@@ -386,7 +385,6 @@ public class OGScoresPost : MonoBehaviour
 			};
 			updateScoresFb = fbset.webAddress+"/scoresojya.php?";			
 		}
-		var ojscorpost = this;
 	
 		customloopEnum = 0;
 
@@ -404,45 +402,45 @@ public class OGScoresPost : MonoBehaviour
 		}	
 		StartCoroutine(myscoreFBupdate(updateScoresFb, actionCreate,
 			myReturnValue => {					
-					ojscorpost.ogresults = myReturnValue;
-					if(ojscorpost.ogresults == null || ojscorpost.ogresults.Contains("error"))
+					ogresults = myReturnValue;
+					if(ogresults == null || ogresults.Contains("error"))
 					{
-						Debug.Log("Failed Update OGScores: "+ojscorpost. ogresults);
-						ojscorpost.failedToPost = true;
+						Debug.Log("Failed Update OGScores: "+ogresults);
+						failedToPost = true;
 
 						fbset.comPanelOpen("Failed to Post Scores",0);
 						
-						ojscorpost.localsScpt.leaderbAction = "get";
-					ojscorpost.ogscores.OGScoresRead();	// Get data from Facebook first, so that it will have loadermessage ready from
+						localsScpt.leaderbAction = "get";
+					ogscores.OGScoresRead();	// Get data from Facebook first, so that it will have loadermessage ready from
 						// after reading ogresults will close loader
 					}
 					else
 					{
 
-						Debug.Log("Update OGScores: "+ojscorpost. ogresults);
-						ojscorpost.failedToPost = false;
-						ojscorpost.localsScpt.leaderbAction = "get";
-						ojscorpost.ogscores.scoresToPost = false;
-						ojscorpost.andyfile.SavePostBool();
+						Debug.Log("Update OGScores: "+ogresults);
+						failedToPost = false;
+						localsScpt.leaderbAction = "get";
+						ogscores.scoresToPost = false;
+						andyfile.SavePostBool();
 						
 						// Ogscores link, different link for true and false.
-						if(ojscorpost.fbset.allGameUsers)
+						if(fbset.allGameUsers)
 						{
-							ojscorpost.ogscores.ogscoresId = ojscorpost.andyfunc.jsonParseTo(ojscorpost.ogresults, "backfind",OGscoresName,1,string.Empty,0,"\"id\"",1);
+							ogscores.ogscoresId = andyfunc.jsonParseTo(ogresults, "backfind",OGscoresName,1,string.Empty,0,"\"id\"",1);
 						}
 						else
 						{
-							ojscorpost.ogscores.ogscoresId = ojscorpost.andyfunc.jsonParseTo(ojscorpost.ogresults , string.Empty ,OGscoresName,1,string.Empty,0,"\"id\"",1);
+							ogscores.ogscoresId = andyfunc.jsonParseTo(ogresults , string.Empty ,OGscoresName,1,string.Empty,0,"\"id\"",1);
 						}
 						
-						if(ojscorpost.fbset.allGameUsers)
+						if(fbset.allGameUsers)
 						{
-							ojscorpost.ogscores.regUseridOnRead = true;
-							ojscorpost.ogscores.OGScoresRead();
+							ogscores.regUseridOnRead = true;
+							ogscores.OGScoresRead();
 						}
 						else
 						{
-							ojscorpost.ogscores.OGScoresRead();
+							ogscores.OGScoresRead();
 						}
 					}
 			}
