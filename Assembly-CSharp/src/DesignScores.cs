@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Collections = System.Collections.Generic;
 
 /// <summary>
 /// Builds the leaderboard grid, one row per level and one column per user, from
@@ -97,7 +96,6 @@ public class DesignScores : MonoBehaviour
             transform.localPosition = new Vector3(0, 200, transform.position.z);
         }
       
-        scoresListPan = new List<object>() { };
         // Uses the ogscores list itself, not a copy, so createButtonId writes instance ids back
         // into ogscores.listOrderLevel.
         scoresListPan = ogscores.listOrderLevel;
@@ -175,7 +173,7 @@ public class DesignScores : MonoBehaviour
            
             if (!singlelevel)
             {
-                newleveltext = (GameObject)Instantiate(leveltext, spawnPos, Quaternion.identity);
+                newleveltext = Instantiate(leveltext, spawnPos, Quaternion.identity);
                 newleveltext.transform.SetParent(gameObject.transform, false);
                 newleveltext.transform.localPosition = new Vector3(80, (panelTopY - 35) - (levelIndex - tfrom) * levelSpacingY - pivotoffset, 0);
                 newleveltext.transform.GetComponent<Text>().text = fbset.levelsToWorld("Level " + (levelIndex + 1));
@@ -242,7 +240,7 @@ public class DesignScores : MonoBehaviour
                             // In single-level view the bonus icon goes 97 units below the user
                             // picture.
                             y = y - 70 - 27;
-                            bonusDes = andyfunc.getTable(scoresListPan, 8, rowVelnefenList, 4).ToString(); ;
+                            bonusDes = andyfunc.getTable(scoresListPan, 8, rowVelnefenList, 4).ToString();
 
                             designUser(bonusimg, null, x, y, bonustext, bonusDes, 1, 35, null, null);
                         }
@@ -372,7 +370,7 @@ public class DesignScores : MonoBehaviour
         if (fbuserDes != null)
         {
 
-            newfbuserDes = (GameObject)Instantiate(fbuserDes, spawnPos, Quaternion.identity);
+            newfbuserDes = Instantiate(fbuserDes, spawnPos, Quaternion.identity);
             // The name holds the row index in the table, for example "fbuser-5" for row 5.
             newfbuserDes.name = "fbuser-" + (countVelnefenList + (9 * pageno) - 9);
             newfbuserDes.transform.SetParent(gameObject.transform, false);
@@ -392,7 +390,7 @@ public class DesignScores : MonoBehaviour
         if (scoretextDes != null)
         {
 
-            newscotetextlb = (GameObject)Instantiate(scoretextDes, spawnPos, Quaternion.identity);
+            newscotetextlb = Instantiate(scoretextDes, spawnPos, Quaternion.identity);
             newscotetextlb.transform.SetParent(gameObject.transform, false);
             newscotetextlb.transform.localPosition = new Vector3(posUserX, posUserY - offsettxtY, 0);
             newscotetextlb.transform.GetComponent<Text>().text = scoreDes;
@@ -402,7 +400,7 @@ public class DesignScores : MonoBehaviour
         // Name Text on Facebook Users
         if (fbtxtname != null)
         {
-            newnameusertxt = (GameObject)Instantiate(fbtxtname, spawnPos, Quaternion.identity);
+            newnameusertxt = Instantiate(fbtxtname, spawnPos, Quaternion.identity);
             newnameusertxt.transform.SetParent(gameObject.transform, false);
             // The name label sits 15 units above the picture, and the score sits offsettxtY below
             // it.

@@ -169,7 +169,7 @@ public class GiveBonusRend :  MonoBehaviour  {
                     int typeofBonus = System.Convert.ToInt16(andyfunc.getItem(andyfunc.getTable(selectlist, 6, rowVelnefenList, 3) as string, "/", 2));
                     Debug.Log("typeofBonus: " + typeofBonus);
 
-                    newbonusTypeImg.transform.GetComponent<UnityEngine.UI.Image>().sprite = fbset.bonusImgsDict[typeofBonus] as Sprite;
+                    newbonusTypeImg.transform.GetComponent<UnityEngine.UI.Image>().sprite = fbset.bonusImgsDict[typeofBonus];
                     
 
                     // get text bonus------------

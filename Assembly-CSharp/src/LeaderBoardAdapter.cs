@@ -57,7 +57,7 @@ public class LeaderBoardAdapter : MonoBehaviour
 
         for (int i = 0; i < models.Count; ++i)
         {
-            GameObject go = Instantiate(_itemPrefab.gameObject) as GameObject;
+            GameObject go = Instantiate(_itemPrefab.gameObject);
 
             if (models[i].IsLifetime == true)
             {

@@ -30,10 +30,10 @@ public class selectbonus : MonoBehaviour {
 		for (int i = 1; i <= fbset.bonusNamesDict.Count; i++) {
 		if (!GameObject.Find ("bonusType-" + i)) {
 				spawnPos = new Vector2 (-50 + (i * 150), 0);
-				newBonusButton = Instantiate (BonusButton, spawnPos, Quaternion.identity) as GameObject;
+				newBonusButton = Instantiate (BonusButton, spawnPos, Quaternion.identity);
 				newBonusButton.transform.SetParent(transform.gameObject.transform, false);
 				newBonusButton.name = "bonusType-" + i;
-				newBonusButton.transform.GetComponent<Image>().sprite = fbset.bonusImgsDict [i] as Sprite;
+				newBonusButton.transform.GetComponent<Image>().sprite = fbset.bonusImgsDict [i];
 		}
 			int bonusCount = 0;
 			for (int j = 0; j < fbset.getbonusinventory.Count; j++) {
@@ -46,7 +46,7 @@ public class selectbonus : MonoBehaviour {
 		if (!GameObject.Find ("bonusType-0")) {
 			int i2 = fbset.bonusNamesDict.Count + 1;
 			spawnPos = new Vector2 (-50 + (i2 * 150), 0);
-			newBonusButton = Instantiate (BonusButton, spawnPos, Quaternion.identity) as GameObject;
+			newBonusButton = Instantiate (BonusButton, spawnPos, Quaternion.identity);
 			newBonusButton.transform.SetParent(transform.gameObject.transform, false);
 			newBonusButton.name = "bonusType-0";
 			newBonusButton.transform.GetComponent<Image>().sprite = Resources.Load<Sprite>("ElementsUI/no-button");
