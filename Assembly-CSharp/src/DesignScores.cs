@@ -133,7 +133,7 @@ public class DesignScores : MonoBehaviour
             origtfrom = fbset.designFromLevel;
             pivotoffset = 0f;
             // Panel height is 125 per level plus 20, so 10 levels give 1270.
-            gameObject.transform.GetComponent<RectTransform>().sizeDelta = new Vector2(700, (125 * tmax)+20);
+            gameObject.transform.GetComponent<RectTransform>().sizeDelta = new Vector2(700, (levelSpacingY * tmax)+20);
           
         }
         else

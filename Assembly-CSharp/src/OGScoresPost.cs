@@ -452,7 +452,7 @@ public class OGScoresPost : MonoBehaviour
 		string myReturnString = fbset.OGscoresID+":"+ogscores.fbusermail+":"+ogscores.fbuserid+":"+ogscores.fbusername+":";		
 		
 
-		for(int i1 = 0; i1 < (andyfunc.noItemsTable(listConv,4)); i1++)
+		for(int i1 = 0; i1 < (andyfunc.noItemsTable(listConv,noCols)); i1++)
 		{
 			var _gameLevel = andyfunc.getTable(listConv,noCols,i1,1).ToString();
 			Debug.Log("gamelevel:"+_gameLevel);
