@@ -3,16 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-//-----------------------
-//-- 1. Variables
-//-- 2. Start
-//-- 3. designBonus
-//-- 4. dictCreate
-//-- 5. cleanPanel
-//-- 6. setCooldown
-//-- 7. fbchecksymbol
-//-----------------------
-
 public class GiveBonusRend :  MonoBehaviour  {
 
     //-----------------------

@@ -2,15 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-
-//-----------------------------
-//-- 1. Variables
-//-- 2. OnPointerDown
-//-- 3. OnPointerUp
-//-- 4. Start
-//-----------------------------
-
-
 public class LevelTextTouch : MonoBehaviour, IPointerDownHandler, IPointerUpHandler {
 
     //--------------------------

@@ -1,18 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-
-//------------------------------
-//-- 1. Variables
-//-- 2. Start
-//-- 3. AskToLoadData
-//-- 4. PostMyScores
-//-- 5. PostScoresToLocalAndFb
-//-- 6. SaveScoreToFile
-//-- localscPost
-//------------------------------
-
-
 public class LocalScores : MonoBehaviour {
 
     public VelnefenFunc andyfunc;

@@ -20,18 +20,6 @@ class WebClientWithTimeout : WebClient
     }
 }
 
-// 1. fbImagesGet-variables
-// 2. Start
-// 3. updateVelnefenList2
-// 4. downloadImg
-// 5. downloadImg2
-// 6. imagesLoaded
-// 7. imagesLoaded2
-// 8. getImagefrom
-// 9. downloadChall2
-// 10. downloadImgUser2
-// 11. downloadImgUser
-
 public class fbImagesGet : MonoBehaviour
 {
     // variables

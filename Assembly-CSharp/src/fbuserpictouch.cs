@@ -1,15 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-
-//-----------------------------
-//-- 1. Variables
-//-- 2. OnPointerDown
-//-- 3. OnPointerUp
-//-- 4. Start
-//-----------------------------
-
-
 public class fbuserpictouch : MonoBehaviour, IPointerDownHandler, IPointerUpHandler {
 
     //--------------------------

@@ -2,13 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-
-//-----------------------
-//-- 1. Variables
-//-- 2. Start
-//-- 3. OnPointerDown
-//-----------------------
-
 public class fbusertouch : MonoBehaviour, IPointerDownHandler {
     /// <summary>
     /// Each fbuserCheck image toggles its own selected flag; rows in selectlist are matched by

@@ -2,13 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
-
-// 1. Variables
-// 2. Start
-// 3. OnPointerDown
-// 4. checkarrowright
-
-
 public class rigthArrow : MonoBehaviour, IPointerDownHandler
 {
     public GiveBonusRend givebonusrend;
