@@ -202,7 +202,7 @@ public class GiveBonusRend :  MonoBehaviour  {
             }
         }
 
-        testnow();
+        openPanelIfClosed();
     }
 
     void dictCreate(GameObject newfbCheck)
@@ -210,7 +210,7 @@ public class GiveBonusRend :  MonoBehaviour  {
         andyfunc.replaceTable(selectlist, 6, rowVelnefenList, 6, newfbCheck.GetInstanceID());
     }
 
-    void testnow()
+    void openPanelIfClosed()
     {        
 
         // Only the first build opens the panel and sets the arrows; page turns rebuild the
